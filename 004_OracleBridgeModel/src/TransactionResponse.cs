@@ -1,6 +1,5 @@
 namespace Oracle.Bridge.Model
 {
-	using Oracle.Bridge.Model.Configuration;
 	using System.ComponentModel.DataAnnotations;
 
 

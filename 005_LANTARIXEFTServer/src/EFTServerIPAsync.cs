@@ -312,6 +312,9 @@ namespace LANTARIX.EFTServer
 						//wait for existing buffer to modify
 						_recvBuf = _recvBuf.Remove(0, index);
 
+						// Not enough data read - more is available
+						_recvBufWaiting = true;
+
 						//break out and wait for more data
 						break;
 					}
@@ -364,11 +367,12 @@ namespace LANTARIX.EFTServer
 					// substring the current message from complete message in buffer
 					var msg = _recvBuf.Substring(index, length);
 
-					// set start index to end of this message for next iteration
+					// end of this message
 					index += length;
 
-					// remove this message from buffer
+					// remove this message from buffer, so the next frame starts at index 0
 					_recvBuf.Remove(0, index);
+					index = 0;
 
 					EFTServerMessage eftResponse = null;
 					try

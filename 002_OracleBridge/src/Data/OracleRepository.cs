@@ -12,6 +12,7 @@ using Microsoft.Extensions.Options;
 using Oracle.Bridge.Model;
 using Oracle.Bridge.Util;
 using LANTARIX.EFTClient.IPInterface;
+using LANTARIX.MessageFormat;
 using LANTARIX.WebAPI.Logging;
 using TransactionRequest = Oracle.Bridge.Model.TransactionRequest;
 
@@ -132,7 +133,7 @@ namespace Oracle.Bridge.Data
             // come from the registry and default to empty when absent.
             StoredTransactionResponse storedResponse = new()
             {
-                State = TransactionState.Pending,
+                State = TransactionState.PendingEFTClient,
                 SequenceNo = request.SequenceNo,
                 TransType = request.TransType,
                 EFTTransType = (char) type,
