@@ -5,43 +5,13 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using LANTARIX.Util;
+using Tests.Shared;
 using Xunit;
 
 namespace LANTARIX.EFTServer.Tests
 {
     public class EFTServerIPAsyncTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>
-        /// Starts the EFT server stand-in in this process and waits until it accepts connections.
-        /// </summary>
-        internal static async Task<int> StartStandInAsync(string udpBindAddress = "127.0.0.1")
-        {
-            var port = FreePort();
-            _ = Task.Run(() => EFTServerStandIn.Program.Main(new[] { port.ToString(), udpBindAddress }));
-            for (var i = 0; ; i++)
-            {
-                try
-                {
-                    using var probe = new TcpClient();
-                    await probe.ConnectAsync(IPAddress.Loopback, port);
-                    return port;
-                }
-                catch (SocketException) when (i < 50)
-                {
-                    await Task.Delay(100);
-                }
-            }
-        }
-
         /// <summary>
         /// A connected client and the server side of its socket, for sending chosen bytes.
         /// </summary>
@@ -68,7 +38,7 @@ namespace LANTARIX.EFTServer.Tests
         [Fact]
         public async Task Exchange_WithStandIn_ReturnsTypedReply()
         {
-            var port = await StartStandInAsync();
+            var port = await StandIn.StartAsync(EFTServerStandIn.Program.Main);
             using var client = new EFTServerIPAsync();
 
             Assert.True(await client.ConnectAsync("127.0.0.1", port, false, true));
@@ -162,7 +132,7 @@ namespace LANTARIX.EFTServer.Tests
         [Trait("Category", "Broadcast")]
         public async Task Broadcast_FindsStandIn()
         {
-            var port = await StartStandInAsync("0.0.0.0");
+            var port = await StandIn.StartAsync(EFTServerStandIn.Program.Main, "0.0.0.0");
 
             var servers = EFTServerUDPAsync.Broadcast(TimeSpan.FromSeconds(2), port);
 

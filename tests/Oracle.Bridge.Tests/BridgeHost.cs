@@ -1,12 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Hosting;
+using Tests.Shared;
 
 namespace Oracle.Bridge.Tests
 {
@@ -18,34 +16,8 @@ namespace Oracle.Bridge.Tests
     {
         internal const string BankDescription = "TEST BANK";
 
-        internal static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        internal static async Task<int> StartEFTClientStandInAsync(decimal availableBalance)
-        {
-            var port = FreePort();
-            _ = Task.Run(() => EFTClientStandIn.Program.Main(new[]
-                { port.ToString(), availableBalance.ToString(CultureInfo.InvariantCulture), BankDescription }));
-            for (var i = 0; ; i++)
-            {
-                try
-                {
-                    using var probe = new TcpClient();
-                    await probe.ConnectAsync(IPAddress.Loopback, port);
-                    return port;
-                }
-                catch (SocketException) when (i < 50)
-                {
-                    await Task.Delay(100);
-                }
-            }
-        }
+        internal static Task<int> StartEFTClientStandInAsync(decimal availableBalance) =>
+            StandIn.StartAsync(EFTClientStandIn.Program.Main, availableBalance.ToString(CultureInfo.InvariantCulture), BankDescription);
 
         /// <summary>
         /// Later settings override the defaults given here.
@@ -55,7 +27,7 @@ namespace Oracle.Bridge.Tests
             folder = Directory.CreateTempSubdirectory("oracle-bridge-").FullName;
             var args = new List<string>
             {
-                $"--urls=http://127.0.0.1:{FreePort()}",
+                $"--urls=http://127.0.0.1:{StandIn.FreePort()}",
                 $"--AppSettings:DatabasePath={Path.Combine(folder, "bridge.db")}",
                 $"--AppSettings:CertificatePath={Path.Combine(folder, "sc.dat")}",
                 $"--AppSettings:LicensePath={Path.Combine(folder, "bridge.lic")}",

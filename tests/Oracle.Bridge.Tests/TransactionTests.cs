@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Oracle.Bridge.Data;
 using Oracle.Bridge.Model;
+using Tests.Shared;
 using Xunit;
 
 namespace Oracle.Bridge.Tests
@@ -169,7 +170,7 @@ namespace Oracle.Bridge.Tests
         [Fact]
         public async Task UnreachableEFTClient_Gives22()
         {
-            using var host = BridgeHost.CreateBuilder(BridgeHost.FreePort(), out _).Build();
+            using var host = BridgeHost.CreateBuilder(StandIn.FreePort(), out _).Build();
 
             var ex = await Assert.ThrowsAsync<OracleException>(() => ProcessAsync(host, Request("01")));
 
