@@ -1,7 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using LANTARIX.Util;
@@ -123,6 +127,44 @@ namespace LANTARIX.EFTServer.Tests
             await peer.WriteAsync(Frame("2AFTER"));
 
             Assert.Equal("AFTER", (await client.ReadResponseAsync(Timeout())).Data);
+        }
+
+        [Fact]
+        public async Task Connect_OverTls_TrustsRootFromCurrentDirectory()
+        {
+            using var rootKey = RSA.Create(2048);
+            var rootRequest = new CertificateRequest("CN=Test Root", rootKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            rootRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+            using var root = rootRequest.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            using var serverKey = RSA.Create(2048);
+            var serverRequest = new CertificateRequest("CN=127.0.0.1", serverKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddIpAddress(IPAddress.Loopback);
+            serverRequest.CertificateExtensions.Add(names.Build());
+            using var issued = serverRequest.Create(root, DateTimeOffset.Now.AddHours(-1), DateTimeOffset.Now.AddHours(1), new byte[] { 1 });
+            using var server = X509CertificateLoader.LoadPkcs12(issued.CopyWithPrivateKey(serverKey).Export(X509ContentType.Pfx), null);
+            var rootFile = Path.Combine(Directory.GetCurrentDirectory(), "test-root.pem");
+            await File.WriteAllTextAsync(rootFile, root.ExportCertificatePem());
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var serve = Task.Run(async () =>
+            {
+                using var tls = new SslStream((await listener.AcceptTcpClientAsync()).GetStream());
+                await tls.AuthenticateAsServerAsync(server);
+                await tls.WriteAsync(Frame("2SECURE"));
+                await Task.Delay(1000);
+            });
+            using var client = new EFTServerIPAsync();
+            try
+            {
+                Assert.True(await client.ConnectAsync("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, true, true));
+                Assert.Equal("SECURE", (await client.ReadResponseAsync(Timeout())).Data);
+            }
+            finally
+            {
+                File.Delete(rootFile);
+            }
         }
 
         /// <summary>
