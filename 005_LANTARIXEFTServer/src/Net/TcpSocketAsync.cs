@@ -21,7 +21,6 @@ namespace LANTARIX.Net
 
         public async Task ConnectAsync(string hostName, int hostPort, bool keepAlive)
         {
-            Close();
             Log(LogLevel.Debug, $"Connecting to {hostName}:{hostPort}");
             _client = new TcpClient();
             _client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, keepAlive);
