@@ -222,13 +222,11 @@ namespace LANTARIX.MessageFormat
 				int l = Int32.Parse(message.ToString(pos, 2));
 				pos += 2;
 
-				// get field data
-				CheckLength(message, pos, (l/2)+(l%2));
+				// get field data: l characters of text, packed two per byte
+				CheckLength(message, pos, l);
 				data = new MessageData((l/2)+(l%2));
-				// Converts all text from pos to the end of the message; data has room for only the
-				// packed length.
-				Utils.AscToBcd(message.ToString(pos), data, false);
-				pos += (l/2)+(l%2);
+				Utils.AscToBcd(message.ToString(pos, l), data, false);
+				pos += l;
 			}
 			else
 			{
@@ -466,10 +464,19 @@ namespace LANTARIX.MessageFormat
 					message.Append(data.BCDLength.ToString("000"));
 					message.Append(Utils.BcdToAsc(data));
 				}
+				else if (format == "LLLLVAR")
+				{
+					message.Append(data.BCDLength.ToString("0000"));
+					message.Append(Utils.BcdToAsc(data));
+				}
+				else if (format == "LLLLLVAR")
+				{
+					message.Append(data.BCDLength.ToString("00000"));
+					message.Append(Utils.BcdToAsc(data));
+				}
 				else
 				{
-					// Formats other than LLVAR and LLLVAR, fixed width included, write BCDLength
-					// digits with no prefix.
+					// A fixed-width field writes BCDLength digits with no prefix.
 					message.Append(Conversions.BcdToAsc(data.RawData, 0, data.BCDLength));
 				}
 			}
@@ -479,11 +486,12 @@ namespace LANTARIX.MessageFormat
 			}
 			else if (attribute == FieldAttributeType.TrackX)
 			{
-				// This prefix is the byte count of data, not the digit count.
-				message.Append(data.Length.ToString("00"));
 				// With IsBCD set, the hex string is cut to BCDLength digits, which drops the pad
-				// nibble.
-				message.Append(data.ToHexEncodedString(false));
+				// nibble; the 'D' separator is written as '=', which ParseASCII reads back as D, and
+				// the prefix counts the characters written.
+				string track = data.ToHexEncodedString(false).Replace('D', '=');
+				message.Append(track.Length.ToString("00"));
+				message.Append(track);
 			}
 			else
 			{
@@ -503,16 +511,24 @@ namespace LANTARIX.MessageFormat
 			{
 				if (format == "LLVAR")
 				{
+					if (asciiLength)
+						l = new MessageData(data.Length.ToString("00"));
+					else
+						Utils.BinToBcd(data.Length, l, 0, 2);
+
 					// build as binary coded
-					Utils.BinToBcd(data.Length, l, 0, 2);
 					message.Append(l);
 					message.Append(data);
 				}
 				else if (format == "LLLVAR" ||
 					format == "LLLLVAR")
 				{
+					if (asciiLength)
+						l = new MessageData(data.Length.ToString(format == "LLLVAR" ? "000" : "0000"));
+					else
+						Utils.BinToBcd(data.Length, l, 0, 4);
+
 					// build as binary coded
-					Utils.BinToBcd(data.Length, l, 0, 4);
 					message.Append(l);
 					message.Append(data);
 				}
@@ -541,10 +557,18 @@ namespace LANTARIX.MessageFormat
 					message.Append(l);
 					message.Append(data);
 				}
-				else if (format == "LLLVAR")
+				else if (format == "LLLVAR" ||
+					format == "LLLLVAR")
 				{
 					// build as binary coded
 					Utils.BinToBcd(data.BCDLength, l, 0, 4);
+					message.Append(l);
+					message.Append(data);
+				}
+				else if (format == "LLLLLVAR")
+				{
+					// build as binary coded
+					Utils.BinToBcd(data.BCDLength, l, 0, 6);
 					message.Append(l);
 					message.Append(data);
 				}
@@ -619,10 +643,10 @@ namespace LANTARIX.MessageFormat
 		{
 			set
 			{
-				// Null is ignored, so a value already set is not cleared.
 				if (value == null)
 				{
 					// field explicitly set to not present
+					data = null;
 					return;
 				}
 				else if ((value is int) ||
@@ -664,8 +688,7 @@ namespace LANTARIX.MessageFormat
 					if (maxWidth == 0)
 						throw (new Exception("Field does not support this data type."));
 
-					// Integer division: an odd width drops its last digit's byte here.
-					data = new MessageData(maxWidth/2);
+					data = new MessageData((maxWidth/2)+(maxWidth%2));
 					Utils.AscToBcd(((DateTime)value).ToString(format), data);
 				}
 				else if (value is MessageData)
@@ -716,16 +739,14 @@ namespace LANTARIX.MessageFormat
 				}
 				else if (value is string)
 				{
-					// For non-AlphaNumeric fields, ParseASCII sets data and then the format
-					// branches below run too; for fixed or variable formats they replace it with
-					// the raw string.
+					// Non-AlphaNumeric fields are packed by ParseASCII; the format branches below
+					// are for AlphaNumeric text.
 					if (attribute != FieldAttributeType.AlphaNumeric)
 					{
 						// parse and re-assign
 						ParseASCII((string)value);
 					}
-
-					if (format == "")
+					else if (format == "")
 					{
 						// pad out and chop off if neccessary
 						data = new MessageData(((string)value).PadRight(maxWidth, ' ').Substring(0, maxWidth));

@@ -238,6 +238,7 @@ namespace LANTARIX.MessageFormat
 
 			// Parse the message bitmap
 			ParseMessageBitmap(message, ref pos);
+			extendedBitmap = BitTest(1);
 			if (BitTest(1)) 
 			{
 				// Has extended bitmap, check and parse it
@@ -411,6 +412,9 @@ namespace LANTARIX.MessageFormat
 			// Create the raw message data
 			MessageData message = new MessageData(12000);
 
+			// The bitmap is made again from the fields present now
+			ClearBitMap();
+
 			// Build the message type
 			BuildMessageType(message);
 
@@ -442,10 +446,10 @@ namespace LANTARIX.MessageFormat
 				}
 			}
 
-			// Build all the fields depending upon the bitmap and fields
+			// Build all the fields depending upon the bitmap and fields; the mac goes last, below
 			foreach (AS2805Field field in fields)
 			{
-				if (field != null && !field.IsNull) 
+				if (field != null && !field.IsNull && field.Number != (extendedBitmap ? 128 : 64)) 
 				{
 					BitSet(field.Number);
 					if (asciiOnly) 
@@ -454,6 +458,10 @@ namespace LANTARIX.MessageFormat
 					}
 					else
 					{
+						// The length indicators follow the same setting as in Parse
+						if (field.Number != 51)
+							field.IsASCIILength = _ASCIIVariableLengthForAlphaNum;
+
 						field.Build(message);
 					}
 				}
@@ -493,8 +501,9 @@ namespace LANTARIX.MessageFormat
 				// Offset of the mac, which follows the rest of the message data.
 				int dataLength = message.Length - /* mac length */ 8 - /* start byte*/ 0;
 
-				// The mac is written as zero bytes.
-				byte[] macValue = new byte[8];
+				// The mac set through MAC, else the mac field's own, else zero bytes.
+				MessageData macData = mac ?? (MessageData)fields[extendedBitmap ? 128 : 64];
+				byte[] macValue = macData != null ? macData.ToByteArray(0, 8) : new byte[8];
 
 				// Overwrite the previously created mac.
 				message.Set(macValue, 0, 8, dataLength);
@@ -1295,7 +1304,7 @@ namespace LANTARIX.MessageFormat
 		/// </summary>
 		public MessageData MAC
 		{
-			get { return fields[64].IsNull ? null :(MessageData)fields[64]; }
+			get { return mac ?? (fields[64].IsNull ? null :(MessageData)fields[64]); }
 			set { mac = value; }
 		}
 
@@ -1328,7 +1337,7 @@ namespace LANTARIX.MessageFormat
 		public string NMICString
 		{
 			get { return fields[70].IsNull ? null : fields[70].BuildASCII();}
-			set { fields[70].ParseASCII(value); }
+			set { fields[70].ParseASCII(value); extendedBitmap = true; }
 		}
 			
 		/// <summary>
@@ -1350,7 +1359,7 @@ namespace LANTARIX.MessageFormat
 		public string MessageNumberString
 		{
 			get { return fields[71].IsNull ? null : fields[71].BuildASCII(); }
-			set { fields[71].ParseASCII(value); }
+			set { fields[71].ParseASCII(value); extendedBitmap = true; }
 		}
 
 		/// <summary>
@@ -1372,7 +1381,7 @@ namespace LANTARIX.MessageFormat
 		public string LastMessageNumberString
 		{
 			get { return fields[72].IsNull ? null : fields[72].BuildASCII();}
-			set { fields[72].ParseASCII(value);}
+			set { fields[72].ParseASCII(value); extendedBitmap = true; }
 		}
 
 		/// <summary>
@@ -1394,7 +1403,7 @@ namespace LANTARIX.MessageFormat
 		public string OriginalDataElementsString
 		{
 			get { return fields[90].IsNull ? null : fields[90].BuildASCII();}
-			set { fields[90].ParseASCII(value);}
+			set { fields[90].ParseASCII(value); extendedBitmap = true; }
 		}
 
 		/// <summary>
@@ -1416,7 +1425,7 @@ namespace LANTARIX.MessageFormat
 		public string RIICString
 		{
 			get { return fields[100].IsNull ? null :fields[100].BuildASCII(); }
-			set {fields[100].ParseASCII(value);}
+			set { fields[100].ParseASCII(value); extendedBitmap = true; }
 		}
 			 
 		/// <summary>
@@ -1438,7 +1447,7 @@ namespace LANTARIX.MessageFormat
 		public string FileNameString
 		{
 			get { return fields[101].IsNull ? null :fields[101].BuildASCII(); }
-			set { fields[101].ParseASCII(value);}
+			set { fields[101].ParseASCII(value); extendedBitmap = true; }
 		}			 
 
 		/// <summary>
@@ -1460,7 +1469,7 @@ namespace LANTARIX.MessageFormat
 		public string PrivateData127String
 		{
 			get { return fields[127].IsNull ? null :fields[127].BuildASCII(); }
-			set { fields[127].ParseASCII(value);}
+			set { fields[127].ParseASCII(value); extendedBitmap = true; }
 		}
 
 		/// <summary>

@@ -43,10 +43,10 @@ namespace LANTARIX.MessageFormat
         /// <param name="stream">stream to be set as data</param>
         public MessageData(Stream stream)
         {
-            // Read may return fewer bytes than the stream length, so Length takes the count
-            // actually read.
+            // Reads until the buffer is full or the stream ends; Length takes the count actually
+            // read.
             data = new byte[stream.Length];
-            dataLength = stream.Read(data, 0, data.Length);
+            dataLength = stream.ReadAtLeast(data, data.Length, false);
         }
 
         /// <summary>
@@ -446,8 +446,7 @@ namespace LANTARIX.MessageFormat
         public int LastIndexOf(string find)
         {
             int matchesNeeded = find.Length - 1;
-            // Stops before index 0, so a match that ends at the first byte is not found.
-            for (int i = dataLength - 1; i > 0; i--)
+            for (int i = dataLength - 1; i >= 0; i--)
             {
                 if (data[i] == find[matchesNeeded])
                 {
@@ -457,9 +456,9 @@ namespace LANTARIX.MessageFormat
                 }
                 else
                 {
-                    // Moves i back to one byte before where the partial match began, so the next
-                    // candidate is tried.
-                    i = i - find.Length + matchesNeeded + 1;
+                    // Moves i to where the partial match began, so the loop's i-- tries the
+                    // candidate one byte before it.
+                    i = i + find.Length - 1 - matchesNeeded;
                     matchesNeeded = find.Length - 1;
                 }
             }

@@ -45,9 +45,8 @@ namespace LANTARIX.MessageFormat
                 CLNPHeader h = new CLNPHeader();
 				h.Source = _sourceAddress;
 				h.Destination = _destinationAddress;
-				// The header is sized from m.Data.Length, unlike the fuse strategy, which uses
-				// m.Length.
-				m.AddHeaderPrefix(h.Pack(m.Data.Length));
+				// The length counts the headers that inner strategies have already added.
+				m.AddHeaderPrefix(h.Pack(m.Length));
 			}
 
 			return ret;

@@ -160,9 +160,9 @@ namespace LANTARIX.MessageFormat
 				Buffer.BlockCopy(_msgBuf, 0, b, 0, _msgBuf.Length);
 				Buffer.BlockCopy(msg.Data, 0, b, _msgBuf.Length, msg.Data.Length);
 				_msgBuf = b;
-				// The timestamp is kept, so the timeout runs from the first partial chunk, not the
-				// latest one. The flag is set again below if the joined buffer is still
-				// incomplete.
+				// The timestamp is kept, so the timeout runs from the first partial chunk of a
+				// message, not the latest one. The flag is set again below if the joined buffer is
+				// still incomplete.
 				_expectMoreData = false;
 			}
 			else
@@ -180,9 +180,14 @@ namespace LANTARIX.MessageFormat
 				headerOffset = dataOffset;
 				if (!ReadHeader(_msgBuf, headerOffset, ref headerLength, ref dataOffset, ref dataLength))
 				{ // not enough data for complete header
-					// A header cut off at the end of the buffer is not held over. The next call
-					// parses its own data alone.
-					_expectMoreData = false;
+					// A header cut off at the end of the buffer is held over, from its first byte,
+					// and joined to the next call's data.
+					_expectMoreData = true;
+					if (_expectMoreDataTimestamp == 0 || headerOffset > 0)
+					{
+						_expectMoreDataTimestamp = Environment.TickCount;
+					}
+					_msgBuf = _msgBuf[headerOffset..];
 					return ret;
 				}
 
@@ -202,7 +207,8 @@ namespace LANTARIX.MessageFormat
 				else
 				{ // only found partial message
 					_expectMoreData = true;
-					if (_expectMoreDataTimestamp == 0)
+					// A partial message after a complete one starts its own timeout.
+					if (_expectMoreDataTimestamp == 0 || headerOffset > 0)
 					{
 						_expectMoreDataTimestamp = Environment.TickCount;
 					}

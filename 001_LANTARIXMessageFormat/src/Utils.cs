@@ -75,7 +75,8 @@ namespace LANTARIX.MessageFormat
 				msg.Set(c,pos);
                 divisor *= 10;
 				i++;
-				c += (byte)((number / divisor) % 10 * 16);
+				if (i < bcd_digits)
+					c += (byte)((number / divisor) % 10 * 16);
 				msg.Set(c, pos--);
                 divisor *= 10;
 			}
@@ -211,9 +212,9 @@ namespace LANTARIX.MessageFormat
 			MessageData msg = new MessageData();
 			for (int i = 0; i < message.Length; i++)
 			{
-				// A backslash not followed by another backslash starts a two-hex-digit escape. The
-				// loop increment together with i+=2 skips past it.
-				if (message[i] == '\\' && message[i+1] != '\\')
+				// A backslash with two more characters, not another backslash, starts a
+				// two-hex-digit escape. The loop increment together with i+=2 skips past it.
+				if (message[i] == '\\' && i + 2 < message.Length && message[i+1] != '\\')
 				{
 					msg.Append(Byte.Parse(message.Substring(i+1, 2), System.Globalization.NumberStyles.HexNumber));
 					i+=2;
@@ -542,7 +543,7 @@ namespace LANTARIX.MessageFormat
 			switch (XMLVersion)
 			{
 				case "1.0":
-					pattern = "&#x((10?|[2-F])FFF[EF]|FDD[0-9A-F]|7F|8[0-46-9A-F]9[0-9A-F]|0);";
+					pattern = "&#x((10?|[2-F])FFF[EF]|FDD[0-9A-F]|7F|8[0-46-9A-F]|9[0-9A-F]|0);";
 					break;
 				case "1.1":
 					pattern = "&#x((10?|[2-F])FFF[EF]|FDD[0-9A-F]|[19][0-9A-F]|7F|8[0-46-9A-F]|0?[1-8BCEF]|0);";

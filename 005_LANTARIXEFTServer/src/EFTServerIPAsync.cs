@@ -331,8 +331,8 @@ namespace LANTARIX.EFTServer
 					// handle message length in first 2 bytes byte		
 					var length = ((byte)_recvBuf[index] % 256) + (((byte)_recvBuf[index + 1]) * 256);
 
-					// check message length is reasonable (minus the undocumented and unauthorised extra control bytes), but don't throw
-					if (length < 0 || length > 999999)
+					// check message length is reasonable (at least its own two header characters), but don't throw
+					if (length < 2 || length > 999999)
 					{
 						Log(LogLevel.Error, tr => tr.Set($"Invalid length. Content:{length}"));
 
@@ -478,6 +478,10 @@ namespace LANTARIX.EFTServer
 		{
 			if (!disposedValue)
 			{
+				if (disposing)
+				{
+					Disconnect();
+				}
 				disposedValue = true;
 			}
 		}

@@ -35,7 +35,7 @@ namespace LANTARIX.EFTServer
 			CancellationTokenSource tokenSource =
 				new CancellationTokenSource(timeout);
 			CancellationToken ctoken = tokenSource.Token;
-			UdpClient udpClient = new UdpClient
+			using UdpClient udpClient = new UdpClient
 			{
 				EnableBroadcast = true,
 				DontFragment = true

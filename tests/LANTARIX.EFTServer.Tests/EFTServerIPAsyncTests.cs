@@ -109,6 +109,28 @@ namespace LANTARIX.EFTServer.Tests
         }
 
         [Fact]
+        public async Task Read_DropsAFrameTooShortForItsHeader()
+        {
+            var (client, peer) = await ConnectToPeerAsync();
+            await peer.WriteAsync(new byte[] { 0, 0 });
+
+            Assert.Null(await Task.Run(() => client.ReadResponseAsync(Timeout())).WaitAsync(TimeSpan.FromSeconds(5)));
+            await peer.WriteAsync(Frame("2AFTER"));
+            Assert.Equal("AFTER", (await client.ReadResponseAsync(Timeout())).Data);
+        }
+
+        [Fact]
+        public async Task Dispose_ClosesTheConnection()
+        {
+            var (client, peer) = await ConnectToPeerAsync();
+
+            client.Dispose();
+
+            Assert.False(client.IsConnected);
+            Assert.Equal(0, await peer.ReadAsync(new byte[1], Timeout()));
+        }
+
+        [Fact]
         public async Task Read_WhenPeerCloses_ThrowsConnectionException()
         {
             var (client, peer) = await ConnectToPeerAsync();

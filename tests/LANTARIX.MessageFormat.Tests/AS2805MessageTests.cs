@@ -6,6 +6,15 @@ namespace LANTARIX.MessageFormat.Tests
 {
     public class AS2805MessageTests
     {
+        private static readonly byte[] Mac = { 1, 2, 3, 4, 5, 6, 7, 8 };
+
+        private static AS2805Message Reparse(MessageData built, bool asciiOnly = false, bool asciiLengths = false)
+        {
+            var parsed = new AS2805Message { ASCIIOnly = asciiOnly, ASCIIVariableLengthForAlphaNumeric = asciiLengths };
+            Assert.True(parsed.Parse(new MessageData(built.ToByteArray(), 0, built.Length)));
+            return parsed;
+        }
+
         [Fact]
         public void BuildThenParse_KeepsFixedVariableAndBinaryFields()
         {
@@ -18,13 +27,11 @@ namespace LANTARIX.MessageFormat.Tests
                 STAN = 42,
                 CATID = "T0000001",
                 AdditionalPrivateDataString = "PRIVATE DATA",
-                MAC = new MessageData(8)
+                MAC = new MessageData(Mac, 0, 8)
             };
 
-            MessageData built = message.Build();
-            var parsed = new AS2805Message();
+            var parsed = Reparse(message.Build());
 
-            Assert.True(parsed.Parse(new MessageData(built.ToByteArray(), 0, built.Length)));
             Assert.Equal("0200", parsed.TypeString);
             Assert.Equal("4111111111111111111", parsed.PANString);
             Assert.Equal(3000, parsed.ProcessingCode);
@@ -32,9 +39,84 @@ namespace LANTARIX.MessageFormat.Tests
             Assert.Equal(42, parsed.STAN);
             Assert.Equal("T0000001", parsed.CATID);
             Assert.Equal("PRIVATE DATA", parsed.AdditionalPrivateDataString);
-            // The MAC is a binary field, built as eight zero bytes.
-            Assert.Equal(new byte[8], parsed.MAC.ToByteArray());
+            Assert.Equal(Mac, parsed.MAC.ToByteArray());
             Assert.False(parsed.BitTest(5));
+        }
+
+        [Fact]
+        public void ParsedMessage_WithSecondaryBitmapAndMac_BuildsAgainTheSame()
+        {
+            var built = new AS2805Message { Type = 800, NMICString = "301", CATID = "T0000001", MAC = new MessageData(Mac, 0, 8) }.Build();
+
+            var parsed = Reparse(built);
+            Assert.Equal(301, parsed.NMIC);
+            Assert.Equal(built.ToByteArray(), parsed.Build().ToByteArray());
+        }
+
+        [Fact]
+        public void TextMessage_KeepsTrackDataAndTheFieldsAfterIt()
+        {
+            var built = new AS2805Message { ASCIIOnly = true, Type = 200, Track2DataString = "4111111111111111=2512101", CATID = "T0000001" }.Build();
+
+            var parsed = Reparse(built, asciiOnly: true);
+
+            Assert.Equal("4111111111111111=2512101", parsed.Track2DataString);
+            Assert.Equal("T0000001", parsed.CATID);
+        }
+
+        [Fact]
+        public void AsciiLengthsForAlphaNumeric_AreBuiltAsTheyAreParsed()
+        {
+            var built = new AS2805Message { ASCIIVariableLengthForAlphaNumeric = true, Type = 200, AdditionalPrivateDataString = "PRIVATE DATA", CATID = "T0000001" }.Build();
+
+            var parsed = Reparse(built, asciiLengths: true);
+
+            Assert.Equal("PRIVATE DATA", parsed.AdditionalPrivateDataString);
+            Assert.Equal("T0000001", parsed.CATID);
+        }
+
+        [Fact]
+        public void NumericFieldSetFromText_IsSentPacked()
+        {
+            var message = new AS2805Message { Type = 200, CATID = "T0000001" };
+            message.Fields[4].Data = "000000001250";
+
+            var parsed = Reparse(message.Build());
+
+            Assert.Equal(1250m, parsed.TransactionAmount);
+            Assert.Equal("T0000001", parsed.CATID);
+        }
+
+        [Fact]
+        public void FieldClearedAfterABuild_IsLeftOutOfTheNextBuild()
+        {
+            var message = new AS2805Message { Type = 200, STAN = 42, CATID = "T0000001" };
+            message.Build();
+            message.Fields[41].Data = null;
+
+            var parsed = Reparse(message.Build());
+
+            Assert.False(parsed.BitTest(41));
+            Assert.Null(parsed.CATID);
+            Assert.Equal(42, parsed.STAN);
+        }
+
+        [Theory]
+        [InlineData("LLLLVAR")]
+        [InlineData("LLLLLVAR")]
+        public void LongVariableNumericField_BuildsTheLengthItParses(string format)
+        {
+            var field = new AS2805Field(2, format, AS2805Field.FieldAttributeType.Numeric, 0);
+            field.ParseASCII("12345");
+            var binary = new MessageData();
+            field.Build(binary);
+
+            var parsed = new AS2805Field(2, format, AS2805Field.FieldAttributeType.Numeric, 0);
+            int pos = 0;
+            parsed.Parse(binary, ref pos);
+
+            Assert.Equal(binary.Length, pos);
+            Assert.Equal("12345", parsed.BuildASCII());
         }
 
         [Fact]

@@ -47,6 +47,14 @@ namespace LANTARIX.MessageFormat.Tests
             Assert.Equal("4900000001", header.Source);
         }
 
+        [Fact]
+        public void Clnp_LengthCountsTheInnerHeaders()
+        {
+            var line = PackToLine(new MsgPackStrategyCLNP("1", "4", new MsgPackStrategyTPDU(12, 345, null)), Body);
+
+            Assert.Equal(0x15 + 5 + Body.Length, line[5] * 256 + line[6]);
+        }
+
         [Theory]
         [InlineData(MsgFuseHeaderType.ht2ByteHighLow, new byte[] { 0, 11 })]
         [InlineData(MsgFuseHeaderType.ht2ByteLowHigh, new byte[] { 11, 0 })]
@@ -69,6 +77,36 @@ namespace LANTARIX.MessageFormat.Tests
 
             Assert.Empty(unpack.Unpack(new MsgStrategyPayload(line.Take(6).ToArray())));
             Assert.Equal(Body, unpack.Unpack(new MsgStrategyPayload(line.Skip(6).ToArray())).Single().Data);
+        }
+
+        [Fact]
+        public void FuseUnpack_HoldsAHeaderSplitAcrossReads()
+        {
+            var pack = new MsgPackStrategyMsgFuse(MsgFuseHeaderType.ht2ByteHighLow);
+            var line = PackToLine(pack, Body).Concat(PackToLine(pack, Body)).ToArray();
+            var unpack = new MsgUnpackStrategyMsgFuse(MsgFuseHeaderType.ht2ByteHighLow);
+
+            Assert.Single(unpack.Unpack(new MsgStrategyPayload(line.Take(Body.Length + 3).ToArray())));
+            Assert.Equal(Body, unpack.Unpack(new MsgStrategyPayload(line.Skip(Body.Length + 3).ToArray())).Single().Data);
+        }
+
+        [Fact]
+        public void FuseUnpack_EachPartialPayloadHasItsOwnTimeout()
+        {
+            var pack = new MsgPackStrategyMsgFuse(MsgFuseHeaderType.ht2ByteHighLow);
+            var line = Enumerable.Repeat(PackToLine(pack, Body), 4).SelectMany(b => b).ToArray();
+            var unpack = new MsgUnpackStrategyMsgFuse(MsgFuseHeaderType.ht2ByteHighLow) { SplitMsgTimeoutMSecs = 300 };
+
+            // Each read completes one payload and ends partway into the next, 200 ms apart.
+            var received = 0;
+            var ends = new[] { 0, 7, 20, 33, 46, line.Length };
+            for (var i = 1; i < ends.Length; i++)
+            {
+                received += unpack.Unpack(new MsgStrategyPayload(line[ends[i - 1]..ends[i]])).Count;
+                System.Threading.Thread.Sleep(200);
+            }
+
+            Assert.Equal(4, received);
         }
 
         [Fact]

@@ -26,6 +26,27 @@ namespace LANTARIX.MessageFormat.Tests
         }
 
         [Fact]
+        public void Decode_ReadsBackWhatEncodeWrites()
+        {
+            var content = new byte[] { (byte)'A', 0x0A, (byte)'\\' };
+
+            Assert.Equal(content, Utils.Decode(Utils.Encode(content, content.Length)).ToByteArray());
+        }
+
+        [Fact]
+        public void LastIndexOf_FindsTheLastMatchAfterAPartialOne()
+        {
+            Assert.Equal(1, new MessageData("xabb").LastIndexOf("ab"));
+            Assert.Equal(0, new MessageData("abc").LastIndexOf("ab"));
+        }
+
+        [Fact]
+        public void CleanInvalidXmlChars_RemovesOnlyDisallowedReferences()
+        {
+            Assert.Equal("&#x8A9F;", Utils.CleanInvalidXmlChars("&#x8A9F;&#x80;", "1.0"));
+        }
+
+        [Fact]
         public void LuhnDigit_OfKnownNumber()
         {
             Assert.Equal(3, Utils.CalculateLuhnDigit("7992739871"));
