@@ -48,9 +48,10 @@ namespace Oracle.Bridge
                     if (isService)
                     {
                         var urls = config.GetSection("WebHostSettings:Urls").Get<List<string>>();
-                        // The URLs are read only in service mode; if the section is missing, urls
-                        // is null and ToArray throws.
-                        webBuilder.UseUrls(urls.ToArray());
+                        // The URLs are read only in service mode; if the section is missing, the
+                        // host's default URLs apply.
+                        if (urls != null)
+                            webBuilder.UseUrls(urls.ToArray());
                     }
 
                 });

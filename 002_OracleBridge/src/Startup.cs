@@ -42,7 +42,7 @@ namespace Oracle.Bridge
             // The options binding feeds the injected IOptions<AppSettings>. The direct Get below
             // is needed because hosted services must be chosen now.
             services.Configure<AppSettings>(Configuration.GetSection("AppSettings"));
-            AppSettings appSettings = Configuration.GetSection("AppSettings").Get<AppSettings>();
+            AppSettings appSettings = Configuration.GetSection("AppSettings").Get<AppSettings>() ?? new AppSettings();
 
             services.AddSingleton(Configuration);
 
@@ -63,8 +63,8 @@ namespace Oracle.Bridge
 
             // Allows checking and updating certificates/licenses
             services.AddSingleton<ILicenseService, LicenseService>();
-            // If the AppSettings section is missing, appSettings is null and this throws; when the
-            // flag is false, no background renewal runs.
+            // If the AppSettings section is missing, the class defaults apply; when the flag is
+            // false, no background renewal runs.
             if (appSettings.UpdateLicensePreExpiry)
             {
                 services.AddHostedService<LicenseUpdateService>();
@@ -112,6 +112,9 @@ namespace Oracle.Bridge
 
             app.UseStaticFiles();
 
+            // Registered before the endpoints, so it logs the requests that they handle.
+            app.UseSerilogRequestLogging();
+
             app.UseRouting();
 
             app.UseAuthorization();
@@ -122,11 +125,6 @@ namespace Oracle.Bridge
                     name: "default",
                     pattern: "{controller=Home}/{action=Index}/{id?}");
             });
-
-
-            // Registered after the endpoints, so it never sees requests that the endpoints have
-            // already handled.
-            app.UseSerilogRequestLogging();
         }
     }
 }

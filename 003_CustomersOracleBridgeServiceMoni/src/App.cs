@@ -124,7 +124,12 @@ namespace Customers.Oracle.Bridge.ServiceMonitor
         {
             // Status is the value cached by the last Refresh, so it may lag the real state by up
             // to one timer interval.
-            if (BridgeController.Status != ServiceControllerStatus.Running && BridgeController.Status != ServiceControllerStatus.StartPending)
+            // A paused service cannot be started; it is continued instead.
+            if (BridgeController.Status == ServiceControllerStatus.Paused)
+            {
+                BridgeController.Continue();
+            }
+            else if (BridgeController.Status != ServiceControllerStatus.Running && BridgeController.Status != ServiceControllerStatus.StartPending)
             {
                 BridgeController.Start();
             }

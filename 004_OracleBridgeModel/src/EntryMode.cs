@@ -88,8 +88,7 @@ namespace Oracle.Bridge.Model
                 {
                     case 'S': return SwipeWithPIN.Value;
                     case 'K': return ManualEntryNoCVM.Value;
-                    // Without a signature, 'E' maps to EMVFallback and not to an EMV PIN mode.
-                    case 'E': return EMVFallback.Value;
+                    case 'E': return EMVPINVerify.Value;
                     case 'C': return ICCNoCVM.Value;
                     case '0': return EMVFallback.Value;
                 }

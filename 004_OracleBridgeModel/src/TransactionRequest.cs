@@ -27,7 +27,7 @@ namespace Oracle.Bridge.Model
         [Required,
          StringLength(25),
          MinLength(20),
-         RegularExpressionAttribute(@"^[0-9:+-T]*")]
+         RegularExpressionAttribute(@"^[0-9:+\-T]*")]
         public string TransDateTime { get; set; }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace Oracle.Bridge.Model
         /// Format: N.NN
         /// </summary>
         [StringLength(13)]
-		[RegularExpression("^[0-9]*.{0,1}[0-9]*$")]
+		[RegularExpression("^[0-9]*\\.{0,1}[0-9]*$")]
 		public string RoomRate { get; set; }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Oracle.Bridge.Model
         /// </summary>
         [StringLength(25),
         MinLength(20),
-        RegularExpressionAttribute(@"^[0-9:+-T]*")]
+        RegularExpressionAttribute(@"^[0-9:+\-T]*")]
         public string OriginalTime { get; set; }
 
         /// <summary>

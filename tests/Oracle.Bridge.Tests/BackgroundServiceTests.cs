@@ -1,10 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using LANTARIX.EFTClient.IPInterface;
 using Oracle.Bridge.Data;
 using Oracle.Bridge.Model;
 using Oracle.Bridge.Util;
@@ -35,6 +38,34 @@ namespace Oracle.Bridge.Tests
 
             Assert.Empty(await dataStore.GetAllTransactionsAsync());
             await host.StopAsync();
+        }
+
+        [Fact]
+        public async Task Monitoring_SendsTheBridgeVersion_AndClientRequestsCancelTheUpload()
+        {
+            // This test stands in for an EFT-Client that takes the upload and does not answer.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using var host = BridgeHost.CreateBuilder(((IPEndPoint)listener.LocalEndpoint).Port, out _).Build();
+            var dataStore = host.Services.GetRequiredService<IBridgeDataStore>();
+            await dataStore.AddUpdateTransactionAsync(new StoredTransactionResponse
+            {
+                State = TransactionState.Complete, SequenceNo = "1", TransType = "01", EFTTransType = 'P', RespCode = "00", TransactionDateTime = DateTime.UtcNow
+            });
+
+            await host.StartAsync();
+            using var eftClient = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10));
+            using var lines = new StreamReader(eftClient.GetStream());
+            object request;
+            do request = EFTMessageCodec.Decode(await lines.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(10)));
+            while (request is not EFTMonitoringRequest);
+
+            Assert.Equal(typeof(Program).Assembly.GetName().Version, ((EFTMonitoringRequest)request).Version);
+            var factory = host.Services.GetRequiredService<IEFTClientIPAsyncFactory>();
+            factory.GetClient(ClientPurpose.Transaction, CancellationToken.None).Dispose();
+            factory.GetClient(ClientPurpose.Transaction, CancellationToken.None).Dispose();
+            await host.StopAsync();
+            listener.Stop();
         }
 
         [Fact]

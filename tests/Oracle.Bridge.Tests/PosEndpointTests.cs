@@ -35,5 +35,15 @@ namespace Oracle.Bridge.Tests
             Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
             await host.StopAsync();
         }
+
+        [Fact]
+        public void Bridge_WithoutAnAppSettingsSection_BuildsOnTheDefaults()
+        {
+            var emptyFolder = System.IO.Directory.CreateTempSubdirectory("oracle-bridge-").FullName;
+
+            using var host = Program.CreateHostBuilder(new[] { $"--contentRoot={emptyFolder}", "--urls=http://127.0.0.1:0", "--console" }).Build();
+
+            Assert.True(host.Services.GetRequiredService<Microsoft.Extensions.Options.IOptions<AppSettings>>().Value.UpdateLicensePreExpiry);
+        }
     }
 }

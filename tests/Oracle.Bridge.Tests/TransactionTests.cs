@@ -86,6 +86,12 @@ namespace Oracle.Bridge.Tests
         }
 
         [Fact]
+        public void EntryMode_OfAChipCardWithoutSignature_IsEMVPINVerify()
+        {
+            Assert.Equal(EntryMode.EMVPINVerify.Value, EntryMode.Get('E'));
+        }
+
+        [Fact]
         public async Task Purchase_OverTheBalance_IsDeclined()
         {
             var response = await ProcessAsync(_bridge.Host, Request("01", "99999999"));

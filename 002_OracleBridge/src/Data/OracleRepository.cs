@@ -110,7 +110,7 @@ namespace Oracle.Bridge.Data
             {
                 // Non-Oracle failures are logged and swallowed, and the caller receives the preset
                 // system-error response.
-                _log.LogError("Error loading transaction with SequenceNo " + request?.SequenceNo, ex);
+                _log.LogError(ex, "Error loading transaction with SequenceNo " + request?.SequenceNo);
                 return response;
             }
         }
@@ -520,7 +520,7 @@ namespace Oracle.Bridge.Data
                         }
                         catch (OperationCanceledException)
                         {
-                            _log.LogWarning(clientDisconnectToken.IsCancellationRequested
+                            _log.LogWarning(!cancellationSource.IsCancellationRequested
                                 ? "Cancellation occurred when attempting to write cancellation request to eft client"
                                 : "Timeout occurred when attempting to write cancellation request to eft client");
                         }

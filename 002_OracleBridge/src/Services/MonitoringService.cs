@@ -75,10 +75,9 @@ namespace Oracle.Bridge.Services
 
         public void CancelUpload()
         {
-            // The token source is also disposed and set to null in the tick's finally block.
-            // Canceling after that point hits a null and does nothing.
+            // The token source is disposed and set to null in the tick's finally block, which
+            // owns it. Canceling after that point hits a null and does nothing.
             _ctSource?.Cancel();
-            _ctSource?.Dispose();
         }
 
         public void Dispose()
@@ -132,7 +131,7 @@ namespace Oracle.Bridge.Services
                             MonitoringType = '3',
                             Application = TerminalApplication.SoltevanCloud,
                             ProductCode = "00",
-                            Version = new Version(Assembly.GetCallingAssembly().GetName().Version.ToString()),
+                            Version = new Version(Assembly.GetExecutingAssembly().GetName().Version.ToString()),
                             Data = JsonConvert.SerializeObject(transaction)
                         };
 
