@@ -202,6 +202,11 @@ namespace LANTARIX.EFTServer.Tests
 
             var server = Assert.Single(servers);
             Assert.Equal(("EFTServerStandIn", "127.0.0.1", port), (server.Name, server.IPAddress, server.Port));
+            // A second broadcast leaves no socket open behind it.
+            int OpenSockets() => new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(f => f.LinkTarget?.StartsWith("socket:") == true);
+            var socketsBefore = OpenSockets();
+            EFTServerUDPAsync.Broadcast(TimeSpan.FromSeconds(1), port);
+            Assert.Equal(socketsBefore, OpenSockets());
         }
     }
 }
