@@ -178,20 +178,8 @@ namespace LANTARIX.MessageFormat
 			while (dataOffset < _msgBuf.Length)
 			{
 				headerOffset = dataOffset;
-				if (!ReadHeader(_msgBuf, headerOffset, ref headerLength, ref dataOffset, ref dataLength))
-				{ // not enough data for complete header
-					// A header cut off at the end of the buffer is held over, from its first byte,
-					// and joined to the next call's data.
-					_expectMoreData = true;
-					if (_expectMoreDataTimestamp == 0 || headerOffset > 0)
-					{
-						_expectMoreDataTimestamp = Environment.TickCount;
-					}
-					_msgBuf = _msgBuf[headerOffset..];
-					return ret;
-				}
-
-				if ((_msgBuf.Length) >= (dataLength + dataOffset))
+				if (ReadHeader(_msgBuf, headerOffset, ref headerLength, ref dataOffset, ref dataLength) &&
+					(_msgBuf.Length) >= (dataLength + dataOffset))
 				{ // enough data to assemble a complete message
 					if (_child != null)
 					{
@@ -205,7 +193,9 @@ namespace LANTARIX.MessageFormat
 					dataOffset = dataOffset + dataLength;
 				}
 				else
-				{ // only found partial message
+				{ // only found partial message, or not enough data for complete header
+					// Either is held over, from its header's first byte, and joined to the next
+					// call's data.
 					_expectMoreData = true;
 					// A partial message after a complete one starts its own timeout.
 					if (_expectMoreDataTimestamp == 0 || headerOffset > 0)
