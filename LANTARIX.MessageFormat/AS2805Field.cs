@@ -39,7 +39,7 @@ namespace LANTARIX.MessageFormat
 			asciiLength = false;
 			// Only this constructor marks Numeric fields as BCD; the overload taking asciiLength
 			// leaves isBCD false.
-			isBCD = (theAttribute == FieldAttributeType.Numeric ? true : false);
+			isBCD = theAttribute == FieldAttributeType.Numeric;
 		}
 
 		public AS2805Field(int aFieldNumber, string theFormat, FieldAttributeType theAttribute, int theMaxWidth, bool asciiLength)
@@ -801,7 +801,7 @@ namespace LANTARIX.MessageFormat
 			if (field.maxWidth == 0)
 				throw (new Exception("Cannot cast as long. Field is empty."));
 
-			return (long)Conversions.BcdToBin(field.data.RawData, 0, field.maxWidth/2+field.maxWidth%2);
+			return Conversions.BcdToBin(field.data.RawData, 0, field.maxWidth/2+field.maxWidth%2);
 		}
 
 		public static explicit operator string (AS2805Field field)
@@ -810,7 +810,7 @@ namespace LANTARIX.MessageFormat
 				throw (new Exception("Cannot cast as string. Must have attriubute of type AlphaNumeric."));
 
 			// Uses ToEncodedString, not ToString, so the result follows Utils.Encode.
-			return (string)field.data.ToEncodedString();
+			return field.data.ToEncodedString();
 		}
 
 		public static explicit operator DateTime? (AS2805Field field)
@@ -833,7 +833,7 @@ namespace LANTARIX.MessageFormat
 
 		public static explicit operator MessageData (AS2805Field field)
 		{
-			return (MessageData)field.data;
+			return field.data;
 		}
 	}
 }

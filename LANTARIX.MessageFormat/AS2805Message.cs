@@ -499,7 +499,7 @@ namespace LANTARIX.MessageFormat
 				(extendedBitmap && (mac != null || !fields[128].IsNull))) 
 			{			
 				// Offset of the mac, which follows the rest of the message data.
-				int dataLength = message.Length - /* mac length */ 8 - /* start byte*/ 0;
+				int dataLength = message.Length - /* mac length */ 8;
 
 				// The mac set through MAC, else the mac field's own, else zero bytes.
 				MessageData macData = mac ?? (MessageData)fields[extendedBitmap ? 128 : 64];

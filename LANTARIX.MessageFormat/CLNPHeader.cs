@@ -26,18 +26,18 @@ namespace LANTARIX.MessageFormat
         /// </summary>
         public CLNPHeader()
         {
-            _id = (byte)0x81;
-            _headerLength = (byte)0x15;
-            _version = (byte)0x01;
+            _id = 0x81;
+            _headerLength = 0x15;
+            _version = 0x01;
             //Lifetime source by EFT LAN
-            _lifetime = (byte)0x14;
+            _lifetime = 0x14;
             //Control flag comes from Eth-Port
-            _controlFlag = (byte)0x3c;
+            _controlFlag = 0x3c;
             _messageLength = 0;
             _checksum = new byte[2];
-            _destinationLength = (byte)0x05;
+            _destinationLength = 0x05;
             _destination = "00000000";
-            _sourceLength = (byte)0x05;
+            _sourceLength = 0x05;
             _source = "00000000";
         }
 
@@ -55,24 +55,22 @@ namespace LANTARIX.MessageFormat
             headerByte[3] = _lifetime;
             headerByte[4] = _controlFlag;
             int totalLength = _headerLength + messageLength;
-            byte tempByte1 = (byte)(totalLength / 0x100);
-            headerByte[5] = tempByte1;
-            byte tempByte2 = (byte)(totalLength % 0x100);
-            headerByte[6] = tempByte2;
+            headerByte[5] = (byte)(totalLength / 0x100);
+            headerByte[6] = (byte)(totalLength % 0x100);
             headerByte[7] = _checksum[0];
             headerByte[8] = _checksum[1];
             headerByte[9] = _destinationLength;
-            string tempStr = _destination.Trim();
+            string address = _destination.Trim();
             // An ID of fewer than 10 hex digits is zero-padded to 8 digits and prefixed with "49",
             // so "1" becomes "4900000001", which is 5 bytes.
-            if (tempStr.Length < 10)
-            { tempStr = "49" + tempStr.PadLeft(8, '0'); }
-            Conversions.HexStringToByteArray(tempStr, headerByte, 0x0a);
+            if (address.Length < 10)
+            { address = "49" + address.PadLeft(8, '0'); }
+            Conversions.HexStringToByteArray(address, headerByte, 0x0a);
             headerByte[15] = _sourceLength;
-            tempStr = _source.Trim();
-            if (tempStr.Length < 10)
-            { tempStr = "49" + tempStr.PadLeft(8, '0'); }
-            Conversions.HexStringToByteArray(tempStr, headerByte, 0x10);
+            address = _source.Trim();
+            if (address.Length < 10)
+            { address = "49" + address.PadLeft(8, '0'); }
+            Conversions.HexStringToByteArray(address, headerByte, 0x10);
             return headerByte;
         }
 

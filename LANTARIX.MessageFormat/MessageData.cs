@@ -226,11 +226,11 @@ namespace LANTARIX.MessageFormat
         {
             if (data == null)
                 return null;
-            char[] restr = new char[length];
+            char[] chars = new char[length];
             for (int i = 0; i < length; i++)
                 if (offset + i < data.Length)
-                    restr[i] = (char)data[offset + i];
-            return restr;
+                    chars[i] = (char)data[offset + i];
+            return chars;
         }
 
         /// <summary>
@@ -265,11 +265,11 @@ namespace LANTARIX.MessageFormat
         {
             if (data == null)
                 return null;
-            byte[] restr = new byte[length];
+            byte[] bytes = new byte[length];
             for (int i = 0; i < length; i++)
-                restr[i] = data[offset + i];
+                bytes[i] = data[offset + i];
 
-            return restr;
+            return bytes;
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace LANTARIX.MessageFormat
 						return false;
 					}
 					// Example: 0x01 0x2C gives 300, which leaves a 298-byte body.
-					intHeader = (int)(b[offset]) * 256 + (int)(b[offset + 1]);
+					intHeader = b[offset] * 256 + b[offset + 1];
 					headerLength = 2;
 					dataOffset = offset + 2;
 					dataLength = intHeader - headerLength;
@@ -60,7 +60,7 @@ namespace LANTARIX.MessageFormat
 					{
 						return false;
 					}
-					intHeader = (int)(b[offset + 1]) * 256 + (int)(b[offset]);
+					intHeader = b[offset + 1] * 256 + b[offset];
 					headerLength = 2;
 					dataOffset = offset + 2;
 					dataLength = intHeader - headerLength;
@@ -71,7 +71,7 @@ namespace LANTARIX.MessageFormat
 					{
 						return false;
 					}
-					intHeader = (int)(b[offset]) * 256 + (int)(b[offset + 1]);
+					intHeader = b[offset] * 256 + b[offset + 1];
 					headerLength = 2;
 					dataOffset = offset + 2;
 					dataLength = intHeader;
@@ -82,7 +82,7 @@ namespace LANTARIX.MessageFormat
 					{
 						return false;
 					}
-					intHeader = (int)(b[offset + 1]) * 256 + (int)(b[offset]);
+					intHeader = b[offset + 1] * 256 + b[offset];
 					headerLength = 2;
 					dataOffset = offset + 2;
 					dataLength = intHeader;
@@ -98,7 +98,7 @@ namespace LANTARIX.MessageFormat
 					bool retVal = Int32.TryParse(DirectEncoding.DIRECT.GetString(bLength), out intHeader);
 					headerLength = 4;
 					dataOffset = offset + 4;
-					dataLength = intHeader - 4;
+					dataLength = intHeader - headerLength;
 					// A non-numeric header makes TryParse fail, so the header is rejected.
 					return retVal && dataLength >= 0;
 

@@ -479,7 +479,7 @@ namespace LANTARIX.MessageFormat
 			for (int i = 0; i < bytes.Length; i++)
 			{
 				// Any non-zero byte is true.
-				bools[i] = bytes[i] > 0 ? true : false;
+				bools[i] = bytes[i] > 0;
 			}
 
 			return bools;
@@ -492,7 +492,7 @@ namespace LANTARIX.MessageFormat
 			for (int i = 0; i < bytes.Length; i++)
 			{
 				// Only '1' is true; every other character is false.
-				bools[i] = bytes[i] == '1' ? true : false;
+				bools[i] = bytes[i] == '1';
 			}
 
 			return bools;
@@ -529,7 +529,7 @@ namespace LANTARIX.MessageFormat
 			{
 				return 0;
 			}
-			return Convert.ToByte((int)(10 - (sum % 10)));
+			return Convert.ToByte(10 - (sum % 10));
 		}
 
 		/// <summary>
