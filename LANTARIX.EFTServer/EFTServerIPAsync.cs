@@ -113,11 +113,11 @@ namespace LANTARIX.EFTServer
 				{
 					// Root certificates are every .der or .pem file in the current working
 					// directory. Extensions are matched exactly as written here.
-					var extns = new[] { ".der", ".pem" };
+					var extensions = new[] { ".der", ".pem" };
 					var files = Directory.EnumerateFiles(Directory.GetCurrentDirectory())
-						.Where(f => extns.Contains(new FileInfo(f).Extension));
+						.Where(f => extensions.Contains(new FileInfo(f).Extension));
 					
-					_clientStream = new TcpSocketSslAsync() { CustomeRootCerts = files.ToList() };
+					_clientStream = new TcpSocketSslAsync() { CustomRootCerts = files.ToList() };
 				}
 				else
 				{
@@ -320,16 +320,9 @@ namespace LANTARIX.EFTServer
 					}
 
 					// header found
-					var b1 = _recvBuf[index];
 					// The length is little-endian over the first two characters, e.g. 0x2C, 0x01
 					// gives 44 + 1 * 256 = 300.
-					var b2 = _recvBuf[index + 1];
-					var v1 = Convert.ToByte(_recvBuf[index]);
-					var v2 = Convert.ToByte(_recvBuf[index + 1]);
-
-
-					// handle message length in first 2 bytes byte		
-					var length = ((byte)_recvBuf[index] % 256) + (((byte)_recvBuf[index + 1]) * 256);
+					var length = (byte)_recvBuf[index] + (byte)_recvBuf[index + 1] * 256;
 
 					// check message length is reasonable (at least its own two header characters), but don't throw
 					if (length < 2 || length > 999999)
@@ -401,10 +394,6 @@ namespace LANTARIX.EFTServer
 					{
 						// An unparseable frame is logged and dropped. It does not end the read.
 						Log(LogLevel.Error, tr => tr.Set("Error parsing response string", ex));
-					}
-					finally
-					{
-						eftResponse = null;
 					}
 				} //end loop
 

@@ -11,11 +11,11 @@ namespace LANTARIX.Net
 {
     /// <summary>
     /// TcpSocketAsync over TLS. The server's certificate must match the host name and chain to the
-    /// machine's roots or to a root in one of the files in CustomeRootCerts.
+    /// machine's roots or to a root in one of the files in CustomRootCerts.
     /// </summary>
     public class TcpSocketSslAsync : TcpSocketAsync
     {
-        public List<string> CustomeRootCerts { get; set; } = new List<string>();
+        public List<string> CustomRootCerts { get; set; } = new List<string>();
 
         protected override async Task<Stream> OpenStreamAsync(NetworkStream networkStream, string hostName)
         {
@@ -28,7 +28,7 @@ namespace LANTARIX.Net
         {
             if (errors == SslPolicyErrors.None)
                 return true;
-            if (errors != SslPolicyErrors.RemoteCertificateChainErrors || CustomeRootCerts.Count == 0)
+            if (errors != SslPolicyErrors.RemoteCertificateChainErrors || CustomRootCerts.Count == 0)
             {
                 Log(LogLevel.Error, $"Server certificate rejected: {errors}");
                 return false;
@@ -38,7 +38,7 @@ namespace LANTARIX.Net
             customChain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
             customChain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             customChain.ChainPolicy.CustomTrustStore.AddRange(
-                CustomeRootCerts.Select(f => X509CertificateLoader.LoadCertificateFromFile(f)).ToArray());
+                CustomRootCerts.Select(f => X509CertificateLoader.LoadCertificateFromFile(f)).ToArray());
             customChain.ChainPolicy.ExtraStore.AddRange(chain.ChainElements.Select(e => e.Certificate).ToArray());
             var valid = customChain.Build(new X509Certificate2(certificate));
             if (!valid)
