@@ -60,7 +60,7 @@ namespace Oracle.Bridge.Model
         /// </summary>
         public static bool IsKnownType(string? txnCode)
         {
-            return string.IsNullOrEmpty(txnCode) ? false : _knownTransactionCodes.Value.ContainsKey(txnCode);
+            return !string.IsNullOrEmpty(txnCode) && _knownTransactionCodes.Value.ContainsKey(txnCode);
         }
 
         /// <summary>
