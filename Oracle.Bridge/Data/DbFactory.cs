@@ -24,11 +24,11 @@ namespace Oracle.Bridge.Data
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(_settings.DatabasePath) ?? string.Empty);
                 SQLiteConnection.CreateFile(_settings.DatabasePath);
-                using (IDbConnection cnn = CreateWriteDb())
+                using (IDbConnection connection = CreateWriteDb())
                 {
-                    cnn.Open();
+                    connection.Open();
                     using (var command = new
-                           SQLiteCommand(Queries.CreateTxnTable, (SQLiteConnection)cnn))
+                           SQLiteCommand(Queries.CreateTxnTable, (SQLiteConnection)connection))
                     {
                         command.ExecuteNonQuery();
                     }
@@ -50,12 +50,12 @@ namespace Oracle.Bridge.Data
             // write on a fresh install creates the schema.
             CreateDbFile();
 
-            var connection = new SQLiteConnectionStringBuilder
+            var connectionString = new SQLiteConnectionStringBuilder
             {
                 Uri = @"file:" + _settings.DatabasePath,
                 DateTimeKind = DateTimeKind.Utc
             };
-            return new SQLiteConnection(connection.ToString());
+            return new SQLiteConnection(connectionString.ToString());
         }
 
         private static class Queries

@@ -49,9 +49,9 @@ namespace Oracle.Bridge.Data
             // to the general transaction path, which rejects codes it cannot map.
             return request.TransType switch
             {
-                "20" => await ProcessLastTransactionRequestAsync(request).ConfigureAwait(false),
-                "10" => await ProcessSettlementRequestAsync(request, cancellationToken).ConfigureAwait(false),
-                "04" => ProcessReversalRequest(request),
+                OracleTransactionType.TransactionInquiry => await ProcessLastTransactionRequestAsync(request).ConfigureAwait(false),
+                OracleTransactionType.Settlement => await ProcessSettlementRequestAsync(request, cancellationToken).ConfigureAwait(false),
+                OracleTransactionType.Reversal => ProcessReversalRequest(request),
                 _ => await ProcessTransactionRequestAsync(request, cancellationToken).ConfigureAwait(false)
             };
         }
@@ -139,11 +139,11 @@ namespace Oracle.Bridge.Data
                 EFTTransType = (char) type,
                 TransAmount = request.TransAmount,
                 TipAmount = request.TipAmount,
-                TerminalId = _registryWrapper.GetValue("TERMINALID", string.Empty)!,
-                MerchantId = _registryWrapper.GetValue("MERCHANTID", string.Empty)!,
-                BridgeId = _registryWrapper.GetValue("BridgeId", string.Empty),
+                TerminalId = _registryWrapper.GetValue(WindowsRegistry.KEY_TERMINALID, string.Empty)!,
+                MerchantId = _registryWrapper.GetValue(WindowsRegistry.KEY_MERCHANTID, string.Empty)!,
+                BridgeId = _registryWrapper.GetValue(WindowsRegistry.KEY_BRIDGEID, string.Empty),
                 TransactionId = Guid.NewGuid().ToString(),
-                TerminalType = _registryWrapper.GetValue("PP_TERMINAL_TYPE", string.Empty),
+                TerminalType = _registryWrapper.GetValue(WindowsRegistry.KEY_PP_TERMINAL_TYPE, string.Empty),
                 TransactionDateTime = nowUtc
             };
 
@@ -208,7 +208,7 @@ namespace Oracle.Bridge.Data
             {
                 // Anything not marked Failed is recorded as Complete, including a declined
                 // transaction or a cancelled wait that returned no terminal response.
-                if (!(storedResponse.State == TransactionState.Failed))
+                if (storedResponse.State != TransactionState.Failed)
                 {
                     storedResponse.State = TransactionState.Complete;
                 }
@@ -424,7 +424,7 @@ namespace Oracle.Bridge.Data
                             // Cashback ("02") takes its own mapping because it reports the cash
                             // amount from the terminal. Other types take the general mapping,
                             // which also checks for partial approval.
-                            if (originalRequest.TransType.Equals("02"))
+                            if (originalRequest.TransType.Equals(OracleTransactionType.SaleAndCash))
                             {
                                 EFTCashbackTransactionRespToOracleResp(transaction, originalRequest, ref response);
                             }
@@ -580,7 +580,7 @@ namespace Oracle.Bridge.Data
 
                 // A non-00 settlement result is only logged. The mapped response is still returned
                 // normally.
-                if (!response.RespCode.Equals("00"))
+                if (!response.RespCode.Equals(ResponseCode.RC00Approved.Code))
                 {
                     _log.LogError($"Error in POS {request.POSInfo}. RespCode: {response.RespCode}, RespText: {response.RespText}");
                 }
@@ -629,7 +629,7 @@ namespace Oracle.Bridge.Data
                 TxnType = type,
                 TxnRef = request.SequenceNo ?? string.Empty,
                 DateExpiry = request.ExpiryDate ?? string.Empty,
-                AmtCash = request.TransType.Equals("02") ? (amount / 100) : decimal.Zero,
+                AmtCash = request.TransType.Equals(OracleTransactionType.SaleAndCash) ? (amount / 100) : decimal.Zero,
                 AmtPurchase = amount / 100,
                 AuthCode = auth,
                 CurrencyCode = request.TransCurrency ?? string.Empty,
@@ -642,7 +642,7 @@ namespace Oracle.Bridge.Data
             // The PAN or token is sent for every request except a void ("08") mapped to Refund.
             // That case sends no card data, so the terminal reads the card. A stored token takes
             // precedence over a PAN.
-            if (!request.TransType.Equals("08") || type != TransactionType.Refund)
+            if (!request.TransType.Equals(OracleTransactionType.Void) || type != TransactionType.Refund)
             {
                 eftRequest.Pan = request.TransToken ?? request.PAN ?? string.Empty;
                 // Reversal, finalise and authorisation send the PAN without a PanSource. Other
@@ -695,10 +695,10 @@ namespace Oracle.Bridge.Data
         /// </summary>
         private void EFTCashbackTransactionRespToOracleResp(EFTTransactionResponse eft, TransactionRequest originalRequest, ref Model.TransactionResponse oracle)
         {
-            oracle.TransAmount = ToCentsString(eft.AmtPurchase, 12);
+            oracle.TransAmount = ToCentsString(eft.AmtPurchase, OracleRespFieldLens.TransAmount);
             oracle.OtherAmount = originalRequest.OtherAmount;
             oracle.TipAmount = originalRequest.TipAmount;
-            oracle.CashbackAmount = ToCentsString(eft.AmtCash, 12);
+            oracle.CashbackAmount = ToCentsString(eft.AmtCash, OracleRespFieldLens.CashBackAmount);
             oracle.RRN = ValidateXmlChars(eft.RRN);
             // The terminal code "PO" marks an offline approval. Every other code reports an online
             // transaction.
@@ -713,7 +713,7 @@ namespace Oracle.Bridge.Data
             // Terminal response code "08" is passed to EntryMode.Get as its second argument.
             oracle.EntryMode = EntryMode.Get(eft.TxnFlags?.CardEntry, eft.ResponseCode == "08");
             oracle.AuthCode = ValidateXmlChars(eft.AuthCode.ToString(CultureInfo.InvariantCulture));
-            oracle.Balance = ToCentsString(eft.AvailableBalance, 12);
+            oracle.Balance = ToCentsString(eft.AvailableBalance, OracleRespFieldLens.Balance);
             oracle.MerchantId = eft.Caid;
             oracle.TerminalId = eft.Catid;
             (string code, string text) = ResponseCode.Get(eft.Success, eft.ResponseCode, eft.ResponseText);
@@ -727,11 +727,11 @@ namespace Oracle.Bridge.Data
             // terminal value. It is needed for the partial-approval test below.
             decimal.TryParse(oracle.TransAmount, out decimal originalAmount);
             //general tags
-            oracle.TransAmount = ToCentsString(eft.AmtPurchase, 12);
+            oracle.TransAmount = ToCentsString(eft.AmtPurchase, OracleRespFieldLens.TransAmount);
             // Other amount and tip amount are both filled from the terminal tip amount.
-            oracle.OtherAmount = ToCentsString(eft.AmtTip, 12);
-            oracle.TipAmount = ToCentsString(eft.AmtTip, 12);
-            oracle.CashbackAmount = ToCentsString(eft.AmtCash, 12);
+            oracle.OtherAmount = ToCentsString(eft.AmtTip, OracleRespFieldLens.OtherAmount);
+            oracle.TipAmount = ToCentsString(eft.AmtTip, OracleRespFieldLens.TipAmount);
+            oracle.CashbackAmount = ToCentsString(eft.AmtCash, OracleRespFieldLens.CashBackAmount);
             oracle.RRN = ValidateXmlChars(eft.RRN);
             oracle.OfflineFlag = eft.ResponseCode.Equals("PO") ? "Y" : "N";
 
@@ -746,14 +746,14 @@ namespace Oracle.Bridge.Data
             oracle.AuthCode = ValidateXmlChars(eft.AuthCode.ToString(CultureInfo.InvariantCulture));
 
             //acquirer data
-            oracle.Balance = ToCentsString(eft.AvailableBalance, 12);
+            oracle.Balance = ToCentsString(eft.AvailableBalance, OracleRespFieldLens.Balance);
             oracle.MerchantId = eft.Caid;
             oracle.TerminalId = eft.Catid;
 
             // A successful sale ("01") approved for less than requested is reported as RC10
             // partial approval. For example, a request of "1000" (10.00) approved at 6.00 gives
             // RC10.
-            if (eft.Success && oracle.TransType.Equals("01") && eft.AmtPurchase < (originalAmount / 100))
+            if (eft.Success && oracle.TransType.Equals(OracleTransactionType.Purchase) && eft.AmtPurchase < (originalAmount / 100))
             {
                 oracle.RespCode = ResponseCode.RC10ApprovedForPartialAmount.Code;
                 oracle.RespText = ResponseCode.RC10ApprovedForPartialAmount.Text;
@@ -777,10 +777,10 @@ namespace Oracle.Bridge.Data
             // replaced by the approved amount.
             decimal.TryParse(oracle.TransAmount, out decimal originalAmount);
             //general tags
-            oracle.TransAmount = ToCentsString(eft.AmtPurchase, 12);
+            oracle.TransAmount = ToCentsString(eft.AmtPurchase, OracleRespFieldLens.TransAmount);
             oracle.OtherAmount = originalRequest.OtherAmount;
             oracle.TipAmount = originalRequest.TipAmount;
-            oracle.CashbackAmount = ToCentsString(eft.AmtCash, 12);
+            oracle.CashbackAmount = ToCentsString(eft.AmtCash, OracleRespFieldLens.CashBackAmount);
             oracle.RRN = ValidateXmlChars(eft.RRN);
             oracle.OfflineFlag = eft.ResponseCode.Equals("PO") ? "Y" : "N";
 
@@ -795,11 +795,11 @@ namespace Oracle.Bridge.Data
             oracle.AuthCode = ValidateXmlChars(eft.AuthCode.ToString(CultureInfo.InvariantCulture));
 
             //acquirer data
-            oracle.Balance = ToCentsString(eft.AvailableBalance, 12);
+            oracle.Balance = ToCentsString(eft.AvailableBalance, OracleRespFieldLens.Balance);
             oracle.MerchantId = eft.Caid;
             oracle.TerminalId = eft.Catid;
 
-            if (eft.Success && oracle.TransType.Equals("01") && eft.AmtPurchase < (originalAmount / 100))
+            if (eft.Success && oracle.TransType.Equals(OracleTransactionType.Purchase) && eft.AmtPurchase < (originalAmount / 100))
             {
                 oracle.RespCode = ResponseCode.RC10ApprovedForPartialAmount.Code;
                 oracle.RespText = ResponseCode.RC10ApprovedForPartialAmount.Text;
@@ -818,10 +818,10 @@ namespace Oracle.Bridge.Data
 
             // References over 64 characters are only logged. They are still returned to the POS
             // unchanged.
-            if (oracle.AlternateTransRef?.Length > 64)
+            if (oracle.AlternateTransRef?.Length > OracleRespFieldLens.AlternateTransRef)
             {
                 _log.LogWarning("Alternate trans ref has length of {Len} which exceeds the officially supported OPI spec length of {OracleLen}",
-                    oracle.AlternateTransRef.Length, 64);
+                    oracle.AlternateTransRef.Length, OracleRespFieldLens.AlternateTransRef);
             }
         }
 
@@ -834,8 +834,7 @@ namespace Oracle.Bridge.Data
 
         private static PadField GetPad()
         {
-            PadField pad = new PadField();
-            return pad;
+            return new PadField();
         }
 
         /// <summary>
@@ -847,15 +846,15 @@ namespace Oracle.Bridge.Data
         {
             return oracleType switch
             {
-                "05" => TransactionType.Authorisation,
-                "16" => TransactionType.Finalise,
-                "07" => TransactionType.Reversal,
-                "03" => TransactionType.Refund,
-                "02" => TransactionType.Purchase,
-                "01" => TransactionType.Purchase,
-                "08" when !treatVoidAsRefund => TransactionType.Void,
-                "08" when treatVoidAsRefund => TransactionType.Refund,
-                "27" => TransactionType.Tip,
+                OracleTransactionType.PreAuthorization => TransactionType.Authorisation,
+                OracleTransactionType.AuthorizationRelease => TransactionType.Finalise,
+                OracleTransactionType.SalesCompletion => TransactionType.Reversal,
+                OracleTransactionType.Refund => TransactionType.Refund,
+                OracleTransactionType.SaleAndCash => TransactionType.Purchase,
+                OracleTransactionType.Purchase => TransactionType.Purchase,
+                OracleTransactionType.Void when !treatVoidAsRefund => TransactionType.Void,
+                OracleTransactionType.Void when treatVoidAsRefund => TransactionType.Refund,
+                OracleTransactionType.BalanceInquiry => TransactionType.Tip,
                 _ => TransactionType.Undefined
             };
         }
@@ -866,13 +865,13 @@ namespace Oracle.Bridge.Data
         /// OverflowException before the length check. A result longer than maxLength throws
         /// ArgumentOutOfRangeException.
         /// </summary>
-        private static string ToCentsString(decimal v, int maxLength)
+        private static string ToCentsString(decimal amount, int maxLength)
         {
-            string s = (Convert.ToInt32(v * 100)).ToString(CultureInfo.InvariantCulture);
+            string s = (Convert.ToInt32(amount * 100)).ToString(CultureInfo.InvariantCulture);
 
             if (s.Length > maxLength)
             {
-                throw new ArgumentOutOfRangeException(nameof(maxLength), $"The number '{v}' cannot fit in a string of length:{maxLength}");
+                throw new ArgumentOutOfRangeException(nameof(maxLength), $"The number '{amount}' cannot fit in a string of length:{maxLength}");
             }
 
             return s;

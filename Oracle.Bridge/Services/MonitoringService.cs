@@ -46,12 +46,12 @@ namespace Oracle.Bridge.Services
 
             // A BridgeId is generated only when none is stored, so it stays stable across
             // restarts. A write failure is logged but does not stop startup.
-            string bridgeId = registry.GetValue<string>("BridgeId", string.Empty);
+            string bridgeId = registry.GetValue<string>(WindowsRegistry.KEY_BRIDGEID, string.Empty);
             if (string.IsNullOrEmpty(bridgeId))
             {
-                var result = registry.SetValue("BridgeId", Guid.NewGuid().ToString(), out string _error);
+                var result = registry.SetValue(WindowsRegistry.KEY_BRIDGEID, Guid.NewGuid().ToString(), out string error);
                 if (!result)
-                    _log.LogError($"Failed to write registry value BridgeId, " + _error);
+                    _log.LogError("Failed to write registry value BridgeId, " + error);
             }
         }
 
@@ -131,7 +131,7 @@ namespace Oracle.Bridge.Services
                             MonitoringType = '3',
                             Application = TerminalApplication.SoltevanCloud,
                             ProductCode = "00",
-                            Version = new Version(Assembly.GetExecutingAssembly().GetName().Version.ToString()),
+                            Version = Assembly.GetExecutingAssembly().GetName().Version,
                             Data = JsonConvert.SerializeObject(transaction)
                         };
 

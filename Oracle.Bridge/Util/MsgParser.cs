@@ -14,66 +14,65 @@ namespace Oracle.Bridge.Util
         /// <summary>
         /// Deserialize XML string to new <see cref="TransactionRequest"/> instance
         /// </summary>
-        /// <param name="v">XML string to deserialize</param>
+        /// <param name="xml">XML string to deserialize</param>
         /// <returns>Instance of the deserialized <see cref="T:Oracle.Bridge.Model.TransactionRequest" /></returns>
-        public TransactionRequest StringToTransactionRequest(string v)
+        public TransactionRequest StringToTransactionRequest(string xml)
         {
-            return DeserializeXML<TransactionRequest>(v);
+            return DeserializeXML<TransactionRequest>(xml);
         }
 
         /// <summary>
         /// Serialize <see cref="TransactionRequest"/> to XML string
         /// </summary>
-        /// <param name="v">instance of <see cref="TransactionRequest"/> to serialize</param>
+        /// <param name="request">instance of <see cref="TransactionRequest"/> to serialize</param>
         /// <returns>Serialized XML string of <see cref="TransactionRequest"/></returns>
-        public string TransactionRequestToString(TransactionRequest v)
+        public string TransactionRequestToString(TransactionRequest request)
         {
-            return SerializeXML<TransactionRequest>(v);
+            return SerializeXML<TransactionRequest>(request);
         }
 
         /// <summary>
         /// Deserialize XML string to new <see cref="TransactionResponse"/> instance
         /// </summary>
-        /// <param name="v">XML string to deserialize</param>
+        /// <param name="xml">XML string to deserialize</param>
         /// <returns>Instance of the deserialized <see cref="TransactionResponse"/></returns>
-        public TransactionResponse StringToTransactionResponse(string v)
+        public TransactionResponse StringToTransactionResponse(string xml)
         {
-            return DeserializeXML<TransactionResponse>(v);
+            return DeserializeXML<TransactionResponse>(xml);
         }
 
         /// <summary>
         /// Serialize <see cref="TransactionResponse"/> to XML string
         /// </summary>
-        /// <param name="v">instance of <see cref="TransactionResponse"/> to serialize</param>
+        /// <param name="response">instance of <see cref="TransactionResponse"/> to serialize</param>
         /// <returns>Serialized XML string of <see cref="TransactionResponse"/></returns>
-        public string TransactionResponseToString(TransactionResponse v)
+        public string TransactionResponseToString(TransactionResponse response)
         {
-            return SerializeXML<TransactionResponse>(v);
+            return SerializeXML<TransactionResponse>(response);
         }
 
-        private static T DeserializeXML<T>(string v)
+        private static T DeserializeXML<T>(string xml)
         {
             // Null or empty input gives default(T), which is null for the message classes, instead
             // of an exception.
-            if (string.IsNullOrEmpty(v))
+            if (string.IsNullOrEmpty(xml))
                 return default(T);
             var serializer = new XmlSerializer(typeof(T));
             // DTDs are ignored and no resolver is set, so external entities in incoming XML are
             // never fetched.
-            using var reader = new IgnoreNamespaceXmlTextReader(new StringReader(v))
+            using var reader = new IgnoreNamespaceXmlTextReader(new StringReader(xml))
             {
                 DtdProcessing = DtdProcessing.Ignore,
                 XmlResolver = null,
             };
-            var o = (T)serializer.Deserialize(reader);
-            return o;
+            return (T)serializer.Deserialize(reader);
         }
 
         private static string SerializeXML<T>(T o)
         {
             if (o is null)
                 throw new ArgumentException("param cannot be null", nameof (o));
-            using var sww = new StringWriter();
+            using var stringWriter = new StringWriter();
             // Omits the declaration and indents the output; existing newlines in values are left
             // untouched.
             var settings = new XmlWriterSettings
@@ -86,10 +85,10 @@ namespace Oracle.Bridge.Util
             // The empty prefix mapping stops the serializer from adding xsi and xsd namespace
             // declarations to the root element.
             namespaces.Add(string.Empty, string.Empty);
-            using var writer = XmlWriter.Create(sww, settings);
+            using var writer = XmlWriter.Create(stringWriter, settings);
             var serializer = new XmlSerializer(typeof(T));
             serializer.Serialize(writer, o, namespaces);
-            return sww.ToString();
+            return stringWriter.ToString();
         }
 
         internal class IgnoreNamespaceXmlTextReader : XmlTextReader

@@ -32,7 +32,7 @@ namespace Oracle.Bridge.Util
         /// Maps each value name to the key that holds it; an unlisted name throws
         /// KeyNotFoundException in the name-only overloads.
         /// </summary>
-        private static readonly Dictionary<string, string> Dictionary = new Dictionary<string, string>{
+        private static readonly Dictionary<string, string> RootByName = new Dictionary<string, string>{
             { KEY_PINPAD, ROOT_EFTCLIENT },
             { KEY_LANEINFO, ROOT_EFTCLIENT },
             { KEY_BRIDGEID, ROOT_ORACLE },
@@ -47,7 +47,7 @@ namespace Oracle.Bridge.Util
         /// default.
         /// </summary>
         public T GetValue<T>(string name, T defaultValue) =>
-            GetValue(Dictionary[name], name, defaultValue);
+            GetValue(RootByName[name], name, defaultValue);
 
         public T GetValue<T>(string root, string name, T defaultValue)
         {
@@ -55,13 +55,13 @@ namespace Oracle.Bridge.Util
             {
                 // Uses the 32-bit view of HKLM, so on 64-bit Windows the reads and writes go to
                 // the WOW6432Node keys.
-                using var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                using var key = hkcu.OpenSubKey(root, false) ;
+                using var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                using var key = hklm.OpenSubKey(root, false) ;
                 if (key == null)
                     return defaultValue;
                 // The cast throws when the stored type differs from T; the catch then returns
                 // defaultValue.
-                return (T)(key?.GetValue(name) ?? defaultValue);
+                return (T)(key.GetValue(name) ?? defaultValue);
             }
             catch 
             {
@@ -72,16 +72,16 @@ namespace Oracle.Bridge.Util
         public bool SetValue<T>(string name, T value, out string errorStr) {
             try
             {
-                using var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                using var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 // Opened writable and created when missing; an unknown name throws inside the try
                 // and becomes errorStr.
-                var key = hkcu.OpenSubKey(Dictionary[name], true) ;
+                var key = hklm.OpenSubKey(RootByName[name], true) ;
                 if (key == null)
                 {
-                    key = hkcu.CreateSubKey(Dictionary[name], true);
+                    key = hklm.CreateSubKey(RootByName[name], true);
                     if (key == null)
                     {
-                        throw new InvalidOperationException("Failed to create key: " + Dictionary[name]);
+                        throw new InvalidOperationException("Failed to create key: " + RootByName[name]);
                     }
                 }
 
