@@ -162,8 +162,7 @@ namespace Customers.Oracle.Bridge.ServiceMonitor
             // The resource name must match the project's default namespace plus folder and file
             // name, or the stream is null and the Icon constructor fails at startup.
             using var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(iconPath);
-            var icon = new Icon(stream);
-            return icon;
+            return new Icon(stream);
         }
         
         private void CleanUpIcon()

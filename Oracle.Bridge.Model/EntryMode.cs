@@ -15,7 +15,7 @@ namespace Oracle.Bridge.Model
 
         // This is the collection of valid entry modes. Whenever an entry mode is created it is added to this collection
         // so do not move or remove this variable/property.
-        private static readonly Dictionary<string, EntryMode> instance = new Dictionary<string, EntryMode>();
+        private static readonly Dictionary<string, EntryMode> instances = new Dictionary<string, EntryMode>();
 
         public static readonly EntryMode EMVFallback = new EntryMode("EMVFallback", "10");
         public static readonly EntryMode ProximityMagneticStripeSignVerify = new EntryMode("ProximityMagneticStripeSignVerify", "11");
@@ -41,7 +41,7 @@ namespace Oracle.Bridge.Model
             this.name = name;
             // Registration is keyed by code, so "10" casts to EMVFallback. A repeated code would
             // replace the earlier entry.
-            instance[value] = this;
+            instances[value] = this;
         }
 
         public override string ToString()
@@ -55,7 +55,7 @@ namespace Oracle.Bridge.Model
         /// </summary>
         public static explicit operator EntryMode(string str)
         {
-            if (instance.TryGetValue(str, out var result))
+            if (instances.TryGetValue(str, out var result))
             {
                 return result;
             }

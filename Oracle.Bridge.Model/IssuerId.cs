@@ -10,7 +10,7 @@ namespace Oracle.Bridge.Model
     {
         // This is the collection of valid enum values. Whenever an enum is created it is added to this collection
         // so do not move or remove this variable/property.
-        private static readonly Dictionary<string, IssuerId> instance = new Dictionary<string, IssuerId>();
+        private static readonly Dictionary<string, IssuerId> instances = new Dictionary<string, IssuerId>();
 
         public static readonly IssuerId Debit = new IssuerId("Debit", "00");
         public static readonly IssuerId VISA = new IssuerId("VISA", "01");
@@ -46,7 +46,7 @@ namespace Oracle.Bridge.Model
             Name = name;
             // Registration is keyed by the lower-cased name, not the code. Casting "visa" or
             // "VISA" gives VISA, but casting "01" throws.
-            instance[name.ToLower()] = this;
+            instances[name.ToLower()] = this;
         }
 
         public override string ToString()
@@ -63,7 +63,7 @@ namespace Oracle.Bridge.Model
             if (string.IsNullOrEmpty(str))
                 throw new InvalidCastException("Null or empty input");
 
-            if (instance.TryGetValue(str.ToLower(), out var result))
+            if (instances.TryGetValue(str.ToLower(), out var result))
             {
                 return result;
             }
@@ -98,10 +98,10 @@ namespace Oracle.Bridge.Model
             var k = name == null ? string.Empty : name.Replace(" ", "").ToLower();
 
             // An unrecognised name gives Debit ("00"), never an exception.
-            if (!instance.ContainsKey(k))
+            if (!instances.ContainsKey(k))
                 return Debit.Value;
 
-            return instance[k].Value;
+            return instances[k].Value;
 
 
         }

@@ -11,7 +11,7 @@ namespace Oracle.Bridge.Model
     {
         // This is the collection of valid enum values. Whenever an enum is created it is added to this collection
         // so do not move or remove this variable/property.
-        private static readonly Dictionary<string, OfflineFlag> instance =
+        private static readonly Dictionary<string, OfflineFlag> instances =
             new Dictionary<string, OfflineFlag>();
 
         public static readonly OfflineFlag Yes = new OfflineFlag("Yes", "Y");
@@ -23,7 +23,7 @@ namespace Oracle.Bridge.Model
             Value = value;
             Name = name;
             // Keyed by the one-letter code, so only "Y" and "N" cast, and lower case throws.
-            instance[value] = this;
+            instances[value] = this;
         }
 
         public override string ToString()
@@ -33,7 +33,7 @@ namespace Oracle.Bridge.Model
 
         public static explicit operator OfflineFlag(string str)
         {
-            if (instance.TryGetValue(str, out var result))
+            if (instances.TryGetValue(str, out var result))
                 return result;
 
             throw new InvalidCastException();

@@ -65,8 +65,7 @@ namespace Oracle.Bridge.Data
 			db.Open();
 			// Passing false leaves the record's RRN as read from the table, already hashed, so it
 			// matches the stored column. Hashing it again would match no row.
-			var result = await db.ExecuteAsync(Queries.DeleteTxn, ConvertTransactionToDbParams(transaction, false));
-			return result;
+			return await db.ExecuteAsync(Queries.DeleteTxn, ConvertTransactionToDbParams(transaction, false));
 		}
 
 		private static object ConvertTransactionToDbParams(StoredTransactionResponse transaction, bool hashInput = false)
@@ -76,7 +75,7 @@ namespace Oracle.Bridge.Data
 				throw new ArgumentNullException(nameof(transaction));
 			}
 
-			var parameters = new
+			return new
 			{
 				transaction.Id,
 				transaction.State,
@@ -102,8 +101,6 @@ namespace Oracle.Bridge.Data
 				transaction.TransactionId,
 				transaction.TerminalType
 			};
-
-			return parameters;
 		}
         
 		private static string GetHash(string value)
