@@ -79,7 +79,7 @@ namespace LANTARIX.EFTServer
 		private void Log(LogLevel level, Action<TraceRecord> traceAction,
 			[CallerMemberName] string member = "", [CallerLineNumber] int line = 0)
 		{
-			if (OnLog != null && (int)LogLevel >= (int)level)
+			if (OnLog != null && LogLevel >= level)
 			{
 				var tr = new TraceRecord { Level = level } ;
 				traceAction(tr);

@@ -66,7 +66,7 @@ namespace LANTARIX.Net
 
         protected void Log(LogLevel level, string message, Exception exception = null)
         {
-            if ((int)LogLevel >= (int)level)
+            if (LogLevel >= level)
                 OnLog?.Invoke(this, new LogEventArgs { LogLevel = level, Message = message, Exception = exception });
         }
 
