@@ -268,11 +268,7 @@ namespace LANTARIX.MessageFormat
 				{
 					if (field != null && BitTest(field.Number)) 
 					{
-						// With the exception of DE-051, the length indicator of each field
-                        // follows the configured ascii variable length setting.
-						if (field.Number != 51)
-							field.IsASCIILength = _ASCIIVariableLengthForAlphaNum;
-
+						ApplyASCIIVariableLength(field);
 						field.Parse(message, ref pos);
 					}
 				}
@@ -282,6 +278,16 @@ namespace LANTARIX.MessageFormat
             _WhenCreated = DateTime.Now;
 
             return hadData;
+		}
+
+		/// <summary>
+		/// With the exception of DE-051, the length indicator of each field follows the configured
+		/// ascii variable length setting, when parsing and when building.
+		/// </summary>
+		private void ApplyASCIIVariableLength(AS2805Field field)
+		{
+			if (field.Number != 51)
+				field.IsASCIILength = _ASCIIVariableLengthForAlphaNum;
 		}
 
 		/// <summary>
@@ -447,9 +453,10 @@ namespace LANTARIX.MessageFormat
 			}
 
 			// Build all the fields depending upon the bitmap and fields; the mac goes last, below
+			int macField = extendedBitmap ? 128 : 64;
 			foreach (AS2805Field field in fields)
 			{
-				if (field != null && !field.IsNull && field.Number != (extendedBitmap ? 128 : 64)) 
+				if (field != null && !field.IsNull && field.Number != macField) 
 				{
 					BitSet(field.Number);
 					if (asciiOnly) 
@@ -458,10 +465,7 @@ namespace LANTARIX.MessageFormat
 					}
 					else
 					{
-						// The length indicators follow the same setting as in Parse
-						if (field.Number != 51)
-							field.IsASCIILength = _ASCIIVariableLengthForAlphaNum;
-
+						ApplyASCIIVariableLength(field);
 						field.Build(message);
 					}
 				}
@@ -502,7 +506,7 @@ namespace LANTARIX.MessageFormat
 				int dataLength = message.Length - /* mac length */ 8;
 
 				// The mac set through MAC, else the mac field's own, else zero bytes.
-				MessageData macData = mac ?? (MessageData)fields[extendedBitmap ? 128 : 64];
+				MessageData macData = mac ?? (MessageData)fields[macField];
 				byte[] macValue = macData != null ? macData.ToByteArray(0, 8) : new byte[8];
 
 				// Overwrite the previously created mac.
