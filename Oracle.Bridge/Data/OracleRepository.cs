@@ -910,7 +910,7 @@ namespace Oracle.Bridge.Data
             }
             catch (XmlException ex)
             {
-                _log.LogError("Invalid Xml Characters", ex);
+                _log.LogError(ex, "Invalid Xml Characters");
                 return string.Empty;
             }
         }
